@@ -38,14 +38,8 @@ namespace Tizen.UI.Layouts
             var rows = Rows;
             var autoHeight = Enumerable.Range(0, rows.Count).Where(row => rows[row] == GridLength.Auto).Sum(RowHeight);
             var starHeight = (Height - Padding.Top - Padding.Bottom - autoHeight) / rows.Count(row => row == GridLength.Star);
-            var y = Padding.Top;
-            for (var row = 0; row < child.GridRow; row++)
-            {
-                y += rows[row] == GridLength.Auto ? RowHeight(row) : starHeight;
-            }
-
-            var height = rows[child.GridRow] == GridLength.Auto ? RowHeight(child.GridRow) : starHeight;
-            child.PlaceIn(new Rect(Padding.Left, y, Width - Padding.Left - Padding.Right, height));
+            var heights = Enumerable.Range(0, rows.Count).Select(row => rows[row] == GridLength.Auto ? RowHeight(row) : starHeight).ToList();
+            child.PlaceIn(new Rect(Padding.Left, Padding.Top + heights.Take(child.GridRow).Sum(), Width - Padding.Left - Padding.Right, heights[child.GridRow]));
         }
     }
 
