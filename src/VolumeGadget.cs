@@ -54,8 +54,10 @@ namespace VolumeGadget
             Log.Debug("VOLUME_APP", $"On Terminate called");
 
             base.OnDestroy();
-            // Releases the keys taken by GrabKeys in OnCreate.
+            // Releases the keys taken by GrabKeys in OnCreate, then the timer and the window.
             UnGrabKeys();
+            _viewManager?.StopTimer();
+            _window.Dispose();
             _viewManager = null;
         }
 

@@ -184,7 +184,7 @@ namespace Tizen.UI
 
     public class View : IDisposable
     {
-        float _width, _height;
+        float _width, _height, _desiredHeight = -1;
         bool _widthSet, _heightSet;
         internal Thickness LayoutMargin;
         internal LayoutAlignment HorizontalAlignment, VerticalAlignment;
@@ -204,7 +204,8 @@ namespace Tizen.UI
         public float Width { get => _width; set { _width = value; _widthSet = true; } }
         public float Height { get => _height; set { _height = value; _heightSet = true; } }
         public float DesiredWidth { get; set; } = -1;
-        public float DesiredHeight { get; set; } = -1;
+        // A new desired height places the view again in its parent, as a relayout would.
+        public float DesiredHeight { get => _desiredHeight; set { _desiredHeight = value; Parent?.PlaceChild(this); } }
         public ResizePolicy WidthResizePolicy { get; set; }
         public OriginPoint ParentOrigin { get; set; }
         public OriginPoint PivotPoint { get; set; }
@@ -362,7 +363,7 @@ namespace Tizen.UI
         }
     }
 
-    public class Window
+    public class Window : IDisposable
     {
         static readonly List<Window> s_windows = new List<Window>();
         static readonly Dictionary<string, int> s_keyCodes = new Dictionary<string, int>
@@ -390,6 +391,7 @@ namespace Tizen.UI
         public Layer DefaultLayer { get; } = new Layer();
         public bool IsVisible { get; private set; } = true;
         public bool IsLowered { get; private set; }
+        public bool IsDisposed { get; private set; }
         public event EventHandler<KeyEventArgs> KeyEvent;
         public event EventHandler<TouchEventArgs> TouchEvent;
 
@@ -400,6 +402,12 @@ namespace Tizen.UI
         public void Raise() => IsLowered = false;
 
         public void Lower() => IsLowered = true;
+
+        public void Dispose()
+        {
+            IsDisposed = true;
+            s_windows.Remove(this);
+        }
 
         public void SetTransparency(bool transparent) => _transparent = transparent;
 
@@ -479,7 +487,7 @@ namespace Tizen.UI
             var text = new StringBuilder(FormattableString.Invariant(
                 $"{Name}: {(IsVisible ? "shown" : "hidden")}, {(IsLowered ? "lowered" : "raised")}, at ({_position.X:0.##}, {_position.Y:0.##}), {_size.Width:0.##}x{_size.Height:0.##}"));
             text.Append(_transparent ? ", transparent" : "").Append(_backgroundColor.A == 0 ? ", clear background" : "").Append(_focusSkip ? ", focus skip" : "");
-            text.Append(", keys [").AppendJoin(' ', _grabbedKeys).Append(']');
+            text.Append(", keys [").AppendJoin(' ', _grabbedKeys).Append(']').Append(IsDisposed ? ", disposed" : "");
             foreach (var view in DefaultLayer.Children)
             {
                 view.Render(text, "  ");

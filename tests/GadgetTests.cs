@@ -154,6 +154,10 @@ namespace VolumeGadget.Tests
             Assert.False(host.Window.IsLowered);
             CoreApplication.Run(400);
             Assert.True(host.Window.IsLowered);
+
+            // A new thickness reaches the track, the trail's clipper and the trail.
+            host.Slider.TrackThickness = 8;
+            Assert.Equal((8f, 8f, 8f), (handle.Parent.Height, handle.Parent.Children[0].Height, handle.Parent.Children[0].Children[0].Height));
         }
 
         [Fact]
@@ -190,12 +194,14 @@ namespace VolumeGadget.Tests
             var host = new GadgetHost(8);
 
             host.Loader.Remove();
-            Assert.EndsWith("keys []", host.Window.Render().Split(Environment.NewLine)[0]);
+            Assert.EndsWith("keys [], disposed", host.Window.Render().Split(Environment.NewLine)[0]);
             Assert.True(host.Loader.View.IsDisposed);
             Key("XF86AudioRaiseVolume", KeyState.Down);
             Media = 4;
             CoreApplication.Run(0);
             Assert.Equal((4, "8"), (Media, host.Label));
+            CoreApplication.Run(2100);
+            Assert.False(host.Window.IsLowered);
         }
     }
 }

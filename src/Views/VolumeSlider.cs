@@ -61,7 +61,7 @@ namespace VolumeGadget.Views
             get => _trackHeight;
             // Only the container height is set here. OnRelayout then copies the laid-out height to
             // the clipper, trail and track.
-            set => _trackContainer.DesiredHeight = _trackHeight = value;
+            set => _trackContainer.DesiredHeight = value;
         }
         /// <summary>
         /// Initial thickness, copied into _trackHeight by Construct.
