@@ -84,7 +84,7 @@ namespace VolumeGadget.Views
              .Row(0);
 
 
-            _volumeIcon.ResourceUrl = SetVolumeIcon(_slider.Value);
+            _volumeIcon.ResourceUrl = GetVolumeIconPath(_slider.Value);
             // Self also assigns _backgroundGrid. It is added before the content grid so it lies
             // underneath.
             _backgroundGrid = new Grid()
@@ -213,7 +213,7 @@ namespace VolumeGadget.Views
             }
 
             _volumeValueLabel.Text = $"{_slider.Value:0}";
-            _volumeIcon.ResourceUrl = SetVolumeIcon(_slider.Value);
+            _volumeIcon.ResourceUrl = GetVolumeIconPath(_slider.Value);
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace VolumeGadget.Views
         /// icon (&lt;= 9.9), and 10-15 is the high icon. Values above the maximum also get the high
         /// icon.
         /// </summary>
-        private string SetVolumeIcon(float currentVolume)
+        private string GetVolumeIconPath(float currentVolume)
         {
             if (currentVolume == 0)
             {
