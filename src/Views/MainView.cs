@@ -106,7 +106,7 @@ namespace VolumeGadget.Views
                     GridLength.Auto,
                     GridLength.Star,
                 },
-                Padding = new Thickness(7.5f.Dp()),
+                Padding = new Thickness(AppCommon.MainViewPadding.Dp()),
                 Children =
                 {
                     _volumeValueLabel,
