@@ -1,3 +1,4 @@
+using VolumeGadget.Common;
 using VolumeGadget.Core;
 using Tizen;
 using Tizen.UI;
@@ -26,7 +27,7 @@ namespace VolumeGadget
 
         protected override View OnCreate()
         {
-            Log.Debug("VOLUME_APP", $"On Create called");
+            Log.Debug(Resources.LogTag, $"On Create called");
 
             base.OnCreate();
             // This must be set before the ViewManager is created. MainView's constructor reads the
@@ -51,7 +52,7 @@ namespace VolumeGadget
 
         protected override void OnDestroy()
         {
-            Log.Debug("VOLUME_APP", $"On Terminate called");
+            Log.Debug(Resources.LogTag, $"On Terminate called");
 
             base.OnDestroy();
             // Releases the keys taken by GrabKeys in OnCreate, then the timer and the window.
@@ -63,7 +64,7 @@ namespace VolumeGadget
 
         protected override void OnAppControlReceived(AppControlReceivedEventArgs e)
         {
-            Log.Debug("VOLUME_APP", $"On AppControlReceived ");
+            Log.Debug(Resources.LogTag, $"On AppControlReceived ");
 
             base.OnAppControlReceived(e);
             // The first app control (the launch) only sets the flag and leaves the window hidden.

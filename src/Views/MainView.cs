@@ -208,7 +208,7 @@ namespace VolumeGadget.Views
                 }
                 catch (Exception ex)
                 {
-                    Tizen.Log.Error("VOLUME_APP", "Exception thrown is : " + ex.Message);
+                    Tizen.Log.Error(Resources.LogTag, "Exception thrown is : " + ex.Message);
                 }
             }
 
